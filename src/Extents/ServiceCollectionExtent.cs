@@ -1,0 +1,19 @@
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Eltavo.Ioc.SourceGeneratorHelper.Extents
+{
+    public static class ServiceCollectionExtent
+    {
+        public static IServiceCollection DiscoverServices<T>(this IServiceCollection serviceCollection) where T : ServiceDiscoveryConfig, new()
+        {
+            // Initialize never runs here; the instance only locates the generated class.
+            var ServiceDiscoveryConfig = new T();
+            // Throws ServiceDiscoverExeption unless T's assembly holds the generated registry in
+            // T's namespace.
+            ServiceDiscoveryConfig.RegisterServices(serviceCollection);
+            ServiceDiscoveryConfig.RegisterHostedServices(serviceCollection);
+            return serviceCollection;
+        }
+
+    }
+}
