@@ -11,14 +11,10 @@ using Xunit;
 
 namespace Eltavo.Ioc.SourceGeneratorHelper.Tests
 {
-    public interface ICounter { int Next(); }
+    public interface ICounter { }
     // Abstract: skipped by the search, only Counter is registered.
-    public abstract class CounterBase : ICounter { public abstract int Next(); }
-    public class Counter : CounterBase
-    {
-        private int _count;
-        public override int Next() => ++_count;
-    }
+    public abstract class CounterBase : ICounter { }
+    public class Counter : CounterBase { }
 
     public interface IRepository<T> { }
     public class NumberAndTextRepository : IRepository<int>, IRepository<string> { }
