@@ -141,9 +141,9 @@ namespace {_serviceDiscoverConfig.GeneratedNameSpace.Replace(" ", "_")}
         public static string FormatedFullName(this Type type)
         {
             if (!type.IsGenericType)
-                return type.FullName ?? "";
+                return type.FullName?.Replace("+", ".") ?? "";
 
-            string str = type.FullName?.Split("`")[0] + "<";
+            string str = type.FullName?.Split("`")[0].Replace("+", ".") + "<";
 
             var types = type.GetGenericArguments();
 

@@ -20,6 +20,11 @@ namespace Eltavo.Ioc.SourceGeneratorHelper.Tests
     public class NumberAndTextRepository : IRepository<int>, IRepository<string> { }
     // Open generic: skipped, a generated line cannot name it.
     public class OpenRepository<T> : IRepository<T> { }
+    // Nested: the generated line names it Repositories.LongRepository.
+    public static class Repositories
+    {
+        public class LongRepository : IRepository<long> { }
+    }
 
     public class Heartbeat : IHostedService
     {

@@ -13,6 +13,7 @@ namespace Eltavo.Ioc.SourceGeneratorHelper.Tests
 			services.AddSingleton<Eltavo.Ioc.SourceGeneratorHelper.Tests.ICounter,Eltavo.Ioc.SourceGeneratorHelper.Tests.Counter>();
 			//ScopedServices
 			services.AddScoped<Eltavo.Ioc.SourceGeneratorHelper.Tests.IRepository<System.Int32>,Eltavo.Ioc.SourceGeneratorHelper.Tests.NumberAndTextRepository>();
+			services.AddScoped<Eltavo.Ioc.SourceGeneratorHelper.Tests.IRepository<System.Int64>,Eltavo.Ioc.SourceGeneratorHelper.Tests.Repositories.LongRepository>();
 			services.AddScoped<Eltavo.Ioc.SourceGeneratorHelper.Tests.IRepository<System.String>,Eltavo.Ioc.SourceGeneratorHelper.Tests.NumberAndTextRepository>();
 			//TransientServices
 			
