@@ -7,11 +7,11 @@ namespace Eltavo.Ioc.SourceGeneratorHelper.Extents
         public static IServiceCollection DiscoverServices<T>(this IServiceCollection serviceCollection) where T : ServiceDiscoveryConfig, new()
         {
             // Initialize never runs here; the instance only locates the generated class.
-            var ServiceDiscoveryConfig = new T();
+            var serviceDiscoveryConfig = new T();
             // Throws ServiceDiscoverExeption unless T's assembly holds the generated registry in
             // T's namespace.
-            ServiceDiscoveryConfig.RegisterServices(serviceCollection);
-            ServiceDiscoveryConfig.RegisterHostedServices(serviceCollection);
+            serviceDiscoveryConfig.RegisterServices(serviceCollection);
+            serviceDiscoveryConfig.RegisterHostedServices(serviceCollection);
             return serviceCollection;
         }
 
