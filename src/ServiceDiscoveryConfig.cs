@@ -106,20 +106,20 @@ namespace {_serviceDiscoverConfig.GeneratedNameSpace.Replace(" ", "_")}
             str += $"//SingletonServices\n			";
             foreach (var service in _foundSingletonServices.OrderBy(s => s.Key.FormatedFullName()).ThenBy(s => s.Value.FormatedFullName()))
             {
-                str += $"services.AddSingleton<{service.Key.FormatedFullName()},{service.Value.FormatedFullName()}>();\n			"; ;
+                str += $"services.AddSingleton<{service.Key.FormatedFullName()},{service.Value.FormatedFullName()}>();\n			";
             }
 
             str += $"//ScopedServices\n			";
             foreach (var service in _foundScopedServices.OrderBy(s => s.Key.FormatedFullName()).ThenBy(s => s.Value.FormatedFullName()))
             {
-                str += $"services.AddScoped<{service.Key.FormatedFullName()},{service.Value.FormatedFullName()}>();\n			"; ;
+                str += $"services.AddScoped<{service.Key.FormatedFullName()},{service.Value.FormatedFullName()}>();\n			";
             }
 
 
             str += $"//TransientServices\n			";
             foreach (var service in _foundTransientServices.OrderBy(s => s.Key.FormatedFullName()).ThenBy(s => s.Value.FormatedFullName()))
             {
-                str += $"services.AddTransient<{service.Key.FormatedFullName()},{service.Value.FormatedFullName()}>();\n			"; ;
+                str += $"services.AddTransient<{service.Key.FormatedFullName()},{service.Value.FormatedFullName()}>();\n			";
             }
 
             return str;
@@ -130,7 +130,7 @@ namespace {_serviceDiscoverConfig.GeneratedNameSpace.Replace(" ", "_")}
 
             foreach (var service in _hostedServices.OrderBy(s => s.FormatedFullName()))
             {
-                str += $"services.AddHostedService<{service.FormatedFullName()}>();\n			"; ;
+                str += $"services.AddHostedService<{service.FormatedFullName()}>();\n			";
             }
 
             return str;
