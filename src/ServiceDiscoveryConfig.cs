@@ -147,11 +147,11 @@ namespace {_serviceDiscoverConfig.GeneratedNameSpace.Replace(" ", "_")}
 
             var types = type.GetGenericArguments();
 
-            string slash = "";
+            string separator = "";
             foreach (var genericType in types)
             {
-                str += slash + genericType.FormatedFullName();
-                slash = ",";
+                str += separator + genericType.FormatedFullName();
+                separator = ",";
             }
             str += ">";
 
